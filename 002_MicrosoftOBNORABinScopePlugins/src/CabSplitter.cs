@@ -182,7 +182,7 @@ namespace Microsoft.OBNORA.BinScope.Plugins
                                      Path.DirectorySeparatorChar;
             // Stored entry paths may hold folders or "..", so the full path is resolved before the
             // check.
-            string destinationFile = Path.GetFullPath(String.Format("{0}\\{1}", destinationPath, path));
+            string destinationFile = Path.GetFullPath(Path.Combine(destinationPath, path));
             // The root ends in a separator, so a sibling such as "dest2" does not match "dest".
             if (!destinationFile.StartsWith(destinationRoot, StringComparison.OrdinalIgnoreCase))
             {

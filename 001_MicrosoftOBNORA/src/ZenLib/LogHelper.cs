@@ -455,6 +455,7 @@ namespace Microsoft.OBNORA.ZenLib
                             // The items element closes before RED so the elements stay properly
                             // nested.
                             Logger.CloseTag("items", _red);
+                            itemsClosed = true;
                         }
                     }
                     Logger.CloseTag("RED", _red);

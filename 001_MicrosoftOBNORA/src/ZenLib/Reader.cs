@@ -498,7 +498,7 @@ namespace Microsoft.OBNORA.ZenLib
             List<string> contracts = new List<string>();
 
             string location = Assembly.GetAssembly(typeof(Microsoft.OBNORA.DataContract.RED)).CodeBase;
-            location = location.StartsWith("file:///") ? location.Substring(8) : Assembly.GetAssembly(typeof(Microsoft.OBNORA.DataContract.RED)).Location;
+            location = location.StartsWith("file:///") ? new Uri(location).LocalPath : Assembly.GetAssembly(typeof(Microsoft.OBNORA.DataContract.RED)).Location;
             ArrayList files = new ArrayList();
             files.AddRange(new FileInfo(location).Directory.GetFiles("*.dll", searchOption));
             files.AddRange(new FileInfo(location).Directory.GetFiles("*.exe", searchOption));
