@@ -38,8 +38,8 @@ class Program
         Console.WriteLine(file);
         foreach (Item item in red.Items)
         {
-            object text = item is Check check1 ? check1.Key
-                : item is AttackSurface surface1 ? surface1.Key
+            object text = item is Check readCheck ? readCheck.Key
+                : item is AttackSurface readSurface ? readSurface.Key
                 : item is GenericLog log ? log.Message
                 : item.ExtensionData != null && item.ExtensionData.dictionary.TryGetValue("message", out object message) ? message : null;
             Console.WriteLine("{0}: {1}", item.Type, text);

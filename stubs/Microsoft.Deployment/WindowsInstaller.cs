@@ -10,8 +10,6 @@ namespace Microsoft.Deployment.WindowsInstaller
 
 namespace Microsoft.Deployment.WindowsInstaller.Package
 {
-    using System.IO;
-
     public class InstallPackage
     {
         private string packagePath;

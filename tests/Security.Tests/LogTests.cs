@@ -101,7 +101,7 @@ namespace Security.Tests
         [Fact]
         public void TakenNameGetsNumberedFile()
         {
-            // The name holds the second, so this one and the next are both taken first.
+            // The name holds the second, so this second and the next two are all taken first.
             DateTime now = DateTime.UtcNow;
             string[] taken = Enumerable.Range(0, 3).Select(i => Path.Combine(folder, "tool-" + Environment.MachineName + "-" +
                 now.AddSeconds(i).ToString("yy_MM_dd_HH_mm_ss", CultureInfo.InvariantCulture) + ".xml")).ToArray();
