@@ -194,9 +194,8 @@ namespace Microsoft.OBNORA.BinScope.Plugins
             {
                 Directory.CreateDirectory(destinationFileFolder);
             }
-            // OpenOrCreate does not truncate, so a longer file already there keeps its trailing
-            // bytes.
-            return new FileStream(destinationFile, FileMode.OpenOrCreate, FileAccess.Write);
+            // Create truncates, so a later entry of the same path replaces an earlier one whole.
+            return new FileStream(destinationFile, FileMode.Create, FileAccess.Write);
         }
 
         public void CloseFileWriteStream(string path, Stream streamToClose, System.IO.FileAttributes attributes,

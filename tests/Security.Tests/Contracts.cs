@@ -28,6 +28,13 @@ namespace Security.Tests
         public Guid? GUID { get; set; }
     }
 
+    [DataContract(Name = "unnamed")]
+    public class Unnamed
+    {
+        [DataMember]
+        public List<string> Names { get; set; }
+    }
+
     [DataContract(Name = "module", IsReference = true)]
     public class Module : Item
     {

@@ -128,10 +128,12 @@ namespace Security.Tests
         [Fact]
         public void UnknownElementsLandInExtensionDataAndAreWrittenBack()
         {
-            RED red = Reader.GetRedFromXml("<RED><version>1.1.0.0000</version><settings><type>RunSettings</type></settings><items><item><key>k</key><category>Registry</category><origin>scan</origin>" +
+            RED red = Reader.GetRedFromXml("<RED><version>1.1.0.0000</version><settings><type>RunSettings</type></settings><items><item><category /><key>Käse</key><origin>scan</origin>" +
                 "<type>AttackSurface</type></item></items></RED>");
 
             AttackSurface surface = Assert.IsType<AttackSurface>(red.Items.Single());
+            Assert.Equal("Käse", surface.Key);
+            Assert.Equal("", surface.Category);
             Assert.Equal("scan", surface.ExtensionData.dictionary["origin"]);
             Assert.Contains("<origin><![CDATA[scan]]></origin>", Logger.GetLog(surface));
         }
@@ -141,7 +143,7 @@ namespace Security.Tests
         {
             string xml = "<RED><version>1.1.0.0000</version><settings><contractAssemblies><String>" + typeof(Finding).Assembly.FullName +
                 "</String></contractAssemblies><type>RunSettings</type></settings><items><item><detail>d</detail><type>" +
-                typeof(Finding).FullName + "</type></item><item><type>Nowhere.Missing</type></item></items></RED>";
+                typeof(Finding).FullName + "</type></item><item><type>Nowhere.Missing</type></item><item><type>System.Object</type></item></items></RED>";
 
             RED red = Reader.GetRedFromXml(xml);
             // Without the list, the assemblies beside the library are searched.
@@ -149,7 +151,21 @@ namespace Security.Tests
 
             Assert.Equal("d", Assert.IsType<Finding>(red.Items[0]).Detail);
             Assert.Equal(typeof(Item), red.Items[1].GetType());
+            // A type that is no item is not made.
+            Assert.Equal(typeof(Item), red.Items[2].GetType());
             Assert.Equal("d", Assert.IsType<Finding>(besideLibrary.Items[0]).Detail);
+        }
+
+        [Fact]
+        public void SecondDocumentReadsItsOwnReferences()
+        {
+            string name = Guid.NewGuid().ToString();
+            Func<string, RED> read = version => Reader.GetRedFromXml("<RED><version>1.1.0.0000</version><settings><contractAssemblies><String>" +
+                typeof(Bundle).Assembly.FullName + "</String></contractAssemblies><type>RunSettings</type></settings><items>" +
+                Logger.GetLog(new Bundle { First = new Module { Name = name, Version = version } }) + "</items></RED>");
+
+            read("1");
+            Assert.Equal("2", Assert.IsType<Bundle>(read("2").Items.Single()).First.Version);
         }
 
         [Fact]

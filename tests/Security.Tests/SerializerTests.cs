@@ -58,6 +58,9 @@ namespace Security.Tests
 
             Assert.Equal("Required field Detail is not set", Assert.Throws<ApplicationException>(() => Logger.GetLog(new Finding())).Message);
             Assert.Throws<ApplicationException>(() => Logger.GetLog("no contract"));
+            // A list member without a name is named by its type, as other members are.
+            doc.LoadXml(Logger.GetLog(new Unnamed { Names = new List<string> { "a" } }));
+            Assert.Equal("a", doc.SelectSingleNode("unnamed/List/String").InnerText);
         }
 
         [Fact]

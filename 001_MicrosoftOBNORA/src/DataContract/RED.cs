@@ -24,6 +24,7 @@ namespace Microsoft.OBNORA.DataContract
         /// </summary>
         public static REDMode Mode = REDMode.Write;
 
+        private string versionValue = version;
         private RunSettings runSettings = new RunSettings();
         private Summaries summaries = new Summaries();
         private List<Item> items = new List<Item>();
@@ -62,10 +63,9 @@ namespace Microsoft.OBNORA.DataContract
         [DataMember(Name = "version", IsRequired = true)]
         public string Version
         {
-            // Backed by a static field: setting it on one instance changes the version written by
-            // every RED.
-            get { return version; }
-            set { version = value; }
+            // Starts at the library's format version; a RED read from a file keeps the file's.
+            get { return this.versionValue; }
+            set { this.versionValue = value; }
         }
 
         /// <summary>

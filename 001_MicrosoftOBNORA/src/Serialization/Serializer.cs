@@ -325,7 +325,8 @@ namespace Microsoft.OBNORA.Serialization
                     }
                 }
 
-                writer.WriteStartElement(Name);
+                // A list member without a name is named by its type, without the generic arity.
+                writer.WriteStartElement(Name ?? obj.GetType().Name.Split('`')[0]);
                 foreach (object o in (IList)obj)
                 {
                     this.WriteProperty(writer, o, childName);
@@ -347,9 +348,9 @@ namespace Microsoft.OBNORA.Serialization
 
                 if (obj.GetType().IsEnum)
                 {
-                    // Enums are written by member name, not by number. A value with no named
-                    // member gives null.
-                    writer.WriteValue(Enum.GetName(obj.GetType(), obj));
+                    // Enums are written by member name, not by number. A flags combination gives
+                    // its names joined by commas, and a value with no named member its number.
+                    writer.WriteValue(obj.ToString());
                 }
                 else
                 {

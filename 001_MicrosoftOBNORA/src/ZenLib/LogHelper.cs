@@ -44,6 +44,11 @@ namespace Microsoft.OBNORA.ZenLib
         /// file only while it is false, so entries always sit inside an items element.
         /// </summary>
         static Object itemsClosed = true;
+        /// <summary>
+        /// Guards the log file. The boxed flags are replaced on each change, so a lock on them
+        /// alone does not keep threads apart.
+        /// </summary>
+        static readonly Object syncRoot = new Object();
         private static bool _tracing = false;
         private static Stream _red = null;
         private static string styleSheetPath = null;
@@ -61,12 +66,15 @@ namespace Microsoft.OBNORA.ZenLib
             // Suffix counter used when the generated file name is already taken.
             UInt32 direcColition;
 
-            lock (isClosed)
+            lock (syncRoot)
             {
                 if (path == null)
                 {
                     throw new ArgumentNullException("path");
                 }
+
+                // A log still open is ended before the new one replaces it.
+                Close();
 
                 modifiedPath = string.Empty;
                 fs = null;
@@ -93,11 +101,11 @@ namespace Microsoft.OBNORA.ZenLib
                             // log is never overwritten on this path.
                             fs = new FileStream(Path.Combine(path, tempPath), FileMode.CreateNew, FileAccess.Write);
                         }
-                        catch (IOException e) //destination file already exists
+                        catch (IOException) //destination file already exists
                         {
-                            // Only the "already exists" message leads to a retry. Any other
+                            // Only a file already there leads to a retry. Any other
                             // IOException, such as access or path errors, is rethrown.
-                            if (e.Message.EndsWith("already exists.", StringComparison.OrdinalIgnoreCase))
+                            if (File.Exists(Path.Combine(path, tempPath)))
                             {
                                 // Produces base.xml, then base-1.xml, base-2.xml and so on until
                                 // one can be created.
@@ -260,7 +268,7 @@ namespace Microsoft.OBNORA.ZenLib
         /// <param name="args">The message parameters</param>
         public static void Print(bool traceable, string format, params object[] args)
         {
-            lock (isClosed)
+            lock (syncRoot)
             {
                 // The console always gets the message, whether or not a log file is open or
                 // tracing is on.
@@ -291,7 +299,7 @@ namespace Microsoft.OBNORA.ZenLib
         /// <param name="args">The message parameters</param>
         public static void Error(string format, params object[] args)
         {
-            lock (isClosed)
+            lock (syncRoot)
             {
                 // Errors go to standard error, apart from Print output on standard out.
                 Console.Error.WriteLine(format, args);
@@ -332,7 +340,7 @@ namespace Microsoft.OBNORA.ZenLib
         public static void Trace(string format, params object[] args)
         {
             // Nothing goes to the console. Trace output appears only in the log file.
-            lock (isClosed)
+            lock (syncRoot)
             {
                 lock (itemsClosed)
                 {
@@ -378,7 +386,7 @@ namespace Microsoft.OBNORA.ZenLib
         /// </summary>
         public static void OpenItems()
         {
-            lock (isClosed)
+            lock (syncRoot)
             {
                 lock (itemsClosed)
                 {
@@ -398,7 +406,7 @@ namespace Microsoft.OBNORA.ZenLib
         /// </summary>
         public static void CloseItems()
         {
-            lock (isClosed)
+            lock (syncRoot)
             {
                 lock (itemsClosed)
                 {
@@ -418,7 +426,7 @@ namespace Microsoft.OBNORA.ZenLib
         /// <param name="zenMessage">The object to serialize</param>
         public static void Serialize(Object zenMessage)
         {
-            lock (isClosed)
+            lock (syncRoot)
             {
                 // When no file is open the object is silently dropped. Unlike Print, neither
                 // tracing nor the items state is checked.
@@ -442,7 +450,7 @@ namespace Microsoft.OBNORA.ZenLib
         /// </summary>
         public static void Close()
         {
-            lock (isClosed)
+            lock (syncRoot)
             {
                 // Nothing happens if no file was created or it is already closed, so Close can be
                 // called more than once.

@@ -51,7 +51,9 @@ namespace Microsoft.OBNORA.ZenLib
                             PropertyInfo prop = propertyDictionary[reader.Name];
                             if (prop.PropertyType.IsValueType || prop.PropertyType == typeof(string) || prop.PropertyType.IsEnum)
                             {
-                                reader.Read();
+                                // A self-closing element has no content to move onto.
+                                if (!reader.IsEmptyElement)
+                                    reader.Read();
 
                                 if (!prop.PropertyType.IsGenericType)
                                 {
@@ -59,7 +61,7 @@ namespace Microsoft.OBNORA.ZenLib
                                     {
                                         prop.SetValue(instance, Enum.Parse(prop.PropertyType, reader.ReadContentAsString()), null);
                                     }
-                                    else if (prop.PropertyType == typeof(string) && reader.NodeType == XmlNodeType.Whitespace)
+                                    else if (prop.PropertyType == typeof(string) && (reader.NodeType == XmlNodeType.Whitespace || reader.IsEmptyElement))
                                     {
                                         prop.SetValue(instance, String.Empty, null);
                                     }
@@ -332,7 +334,8 @@ namespace Microsoft.OBNORA.ZenLib
                 }
             }
 
-            if (instanceType != null)
+            // Only a type of the kind asked for is made; any other stays unresolved.
+            if (instanceType != null && typeof(T).IsAssignableFrom(instanceType))
             {
                 return (T)GetObject(reader, instanceType);
             }
@@ -387,8 +390,8 @@ namespace Microsoft.OBNORA.ZenLib
 
         private static XmlReader StringXmlReader(String xml)
         {
-            byte[] bytes = new byte[xml.Length];
-            Encoder encoder = Encoding.ASCII.GetEncoder();
+            byte[] bytes = new byte[Encoding.UTF8.GetByteCount(xml)];
+            Encoder encoder = Encoding.UTF8.GetEncoder();
             encoder.GetBytes(xml.ToCharArray(0, xml.Length), 0, xml.Length, bytes, 0, true);
             return XmlReader.Create(new MemoryStream(bytes));
         }
@@ -412,6 +415,8 @@ namespace Microsoft.OBNORA.ZenLib
         {
             RED red = null;
             unresolveTypeNames.Clear();
+            // References are resolved within one document.
+            ReferenceCache.Clear();
             try
             {
                 RED.Mode = REDMode.Read;
