@@ -64,7 +64,7 @@ namespace Microsoft.OBNORA.ZenLib
             FileStream fs;
             string modifiedPath;
             // Suffix counter used when the generated file name is already taken.
-            UInt32 direcColition;
+            UInt32 collisionCount;
 
             lock (syncRoot)
             {
@@ -91,7 +91,7 @@ namespace Microsoft.OBNORA.ZenLib
                         "-" + DateTime.UtcNow.ToString("yy_MM_dd_HH_mm_ss", CultureInfo.InvariantCulture);
 
                     // Suffixes start at 1. The first attempt has no suffix.
-                    direcColition = 0;
+                    collisionCount = 0;
                     string tempPath = modifiedPath + ".xml";
                     while (fs == null)
                     {
@@ -109,7 +109,7 @@ namespace Microsoft.OBNORA.ZenLib
                             {
                                 // Produces base.xml, then base-1.xml, base-2.xml and so on until
                                 // one can be created.
-                                tempPath = modifiedPath + "-" + (++direcColition).ToString(CultureInfo.InvariantCulture) + ".xml";
+                                tempPath = modifiedPath + "-" + (++collisionCount).ToString(CultureInfo.InvariantCulture) + ".xml";
                                 fs = null;
                             }
                             else

@@ -180,11 +180,11 @@ namespace Microsoft.OBNORA.ZenLib
             {
                 foreach (Attribute cAttribute in pInfo.GetCustomAttributes(typeof(DataMemberAttribute), true))
                 {
-                    DataMemberAttribute dcAttribute = (DataMemberAttribute)cAttribute;
-                    if (dcAttribute.IsRequired)
+                    DataMemberAttribute dmAttribute = (DataMemberAttribute)cAttribute;
+                    if (dmAttribute.IsRequired)
                     {
                         // declare field as required
-                        strTable.Add(dcAttribute.Name, false);
+                        strTable.Add(dmAttribute.Name, false);
                     }
                 }
             }
@@ -203,13 +203,13 @@ namespace Microsoft.OBNORA.ZenLib
 
         private static void WriteSection(Stream stream, string sectionName, Hashtable hashtable, params DictionaryEntry[] properties)
         {
-            XmlWriterSettings infoseSettings = new XmlWriterSettings();
+            XmlWriterSettings infoSettings = new XmlWriterSettings();
             // The declaration is left out because the section goes into the middle of an existing
             // document.
-            infoseSettings.OmitXmlDeclaration = true;
+            infoSettings.OmitXmlDeclaration = true;
 
             // Write the section to the stream
-            XmlWriter infoWriter = XmlWriter.Create(stream, infoseSettings);
+            XmlWriter infoWriter = XmlWriter.Create(stream, infoSettings);
 
             infoWriter.WriteStartElement(sectionName);
 

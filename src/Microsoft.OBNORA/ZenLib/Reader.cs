@@ -306,31 +306,31 @@ namespace Microsoft.OBNORA.ZenLib
 
         public static T GetInstance<T>(XmlReader reader, T baseObject)
         {
-            PropertyInfo Type = baseObject.GetType().GetProperty("Type");
-            if (Type == null)
+            PropertyInfo typeProperty = baseObject.GetType().GetProperty("Type");
+            if (typeProperty == null)
             {
                 return baseObject;
             }
 
-            string Typeinstance = Type.GetValue(baseObject, null).ToString();
-            if (Typeinstance.IndexOf(".") == -1)
+            string typeName = typeProperty.GetValue(baseObject, null).ToString();
+            if (typeName.IndexOf(".") == -1)
             {
-                Typeinstance = $"{typeof(Microsoft.OBNORA.DataContract.RED).Namespace}.{Typeinstance}";
+                typeName = $"{typeof(Microsoft.OBNORA.DataContract.RED).Namespace}.{typeName}";
             }
 
-            if (unresolveTypeNames.Contains(Typeinstance))
+            if (unresolveTypeNames.Contains(typeName))
             {
                 return baseObject;
             }
 
-            Type instanceType = System.Type.GetType(Typeinstance);
+            Type instanceType = Type.GetType(typeName);
             if (instanceType == null)
             {
-                instanceType = GetType(Typeinstance);
+                instanceType = GetType(typeName);
                 if (instanceType == null)
                 {
                     LoadDataContractsAssembly(GetContactAssemblies(SearchOption.AllDirectories));
-                    instanceType = GetType(Typeinstance);
+                    instanceType = GetType(typeName);
                 }
             }
 
@@ -340,7 +340,7 @@ namespace Microsoft.OBNORA.ZenLib
                 return (T)GetObject(reader, instanceType);
             }
 
-            unresolveTypeNames.Add(Typeinstance);
+            unresolveTypeNames.Add(typeName);
             return baseObject;
         }
 
