@@ -275,10 +275,10 @@ namespace Microsoft.OBNORA.Serialization
                 if (pi.PropertyType.Name == "ExtensionDataObject")
                 {
                     // used to save unknown attribute
-                    ExtensionDataObject val1 = (ExtensionDataObject)pi.GetGetMethod().Invoke(graph, null);
-                    if (val1 != null)
+                    ExtensionDataObject extensionData = (ExtensionDataObject)pi.GetGetMethod().Invoke(graph, null);
+                    if (extensionData != null)
                     {
-                        foreach (KeyValuePair<string, object> kvp in val1.dictionary)
+                        foreach (KeyValuePair<string, object> kvp in extensionData.dictionary)
                         {
                             // Each key must be a valid XML element name, or the writer throws.
                             writer.WriteStartElement(kvp.Key);
@@ -316,12 +316,12 @@ namespace Microsoft.OBNORA.Serialization
                 Type[] types = obj.GetType().GetGenericArguments();
                 if (types.Length == 1)
                 {
-                    DataContractAttribute[] dc1 = (DataContractAttribute[])types[0].GetCustomAttributes(typeof(DataContractAttribute), true);
-                    if (dc1.Length == 1)
+                    DataContractAttribute[] itemContract = (DataContractAttribute[])types[0].GetCustomAttributes(typeof(DataContractAttribute), true);
+                    if (itemContract.Length == 1)
                     {
                         // Items of a contract type use the contract name; other items get a null
                         // name and fall back to their runtime type name.
-                        childName = dc1[0].Name;
+                        childName = itemContract[0].Name;
                     }
                 }
 
