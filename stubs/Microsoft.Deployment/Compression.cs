@@ -42,7 +42,7 @@ namespace Microsoft.Deployment.Compression.Cab
             long position = stream.Position;
             int read = stream.ReadAtLeast(signature, signature.Length, false);
             stream.Position = position;
-            return read == 4 && signature[0] == 'M' && signature[1] == 'S' && signature[2] == 'C' && signature[3] == 'F';
+            return read == signature.Length && signature[0] == 'M' && signature[1] == 'S' && signature[2] == 'C' && signature[3] == 'F';
         }
 
         /// <summary>

@@ -147,7 +147,7 @@ namespace Microsoft.OBNORA.DataContract
                         // Only Check keys are rewritten. The replacement is "[Name]" with the name
                         // in its environment case.
                         check.Key = this.ReplaceString(check.Key, environmentVariables[varNameArray[i]].ToString(),
-                            string.Format(CultureInfo.InvariantCulture, "[{0}]", varNameArray[i].ToString()));
+                            string.Format(CultureInfo.InvariantCulture, "[{0}]", varNameArray[i]));
                     }
                 }
             }

@@ -34,10 +34,12 @@ namespace Microsoft.OBNORA.ZenLib
 
             try
             {
-                bool reReadFlag = false; // Plan B
+                // Set when ReadInnerXml has already moved onto the next node, so that node is
+                // handled without another Read.
+                bool reReadFlag = false;
                 while (reReadFlag || reader.Read())
                 {
-                    reReadFlag = false; // Plan B
+                    reReadFlag = false;
 
                     if (depth == reader.Depth)
                         break;
@@ -192,12 +194,10 @@ namespace Microsoft.OBNORA.ZenLib
                             {
                                 value = value.Substring(9, value.Length - 12);
                             }
-                            //workaround for Plan B
                             if (!string.IsNullOrEmpty(reader.Name))
                             {
                                 reReadFlag = true;
                             }
-                            //PlanB end
                             (instance as IExtensibleDataObject).ExtensionData.dictionary.Add(key, value);
                         }
                     }
@@ -259,8 +259,7 @@ namespace Microsoft.OBNORA.ZenLib
 
         public static T GetObject<T>(XmlReader reader)
         {
-            T result = (T)ReadObject(reader, Activator.CreateInstance(typeof(T)));
-            return result;
+            return (T)ReadObject(reader, Activator.CreateInstance(typeof(T)));
         }
 
         public static void LoadDataContractsAssembly(List<string> contracts)
@@ -587,24 +586,18 @@ namespace Microsoft.OBNORA.ZenLib
 
         private static bool GlobalCyclicCacheContainsKey(String key)
         {
-            bool result = false;
             lock (ReferenceCache)
             {
-                result = ReferenceCache.ContainsKey(key);
+                return ReferenceCache.ContainsKey(key);
             }
-
-            return result;
         }
 
         private static object GetGlobalCyclicCacheItem(String key)
         {
-            object result = null;
             lock (ReferenceCache)
             {
-                result = ReferenceCache[key];
+                return ReferenceCache[key];
             }
-
-            return result;
         }
     }
 }
